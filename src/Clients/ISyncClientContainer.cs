@@ -1,0 +1,10 @@
+namespace midaRex.Pos.Synchronization.Clients
+{
+	public interface ISyncClientContainer
+	{
+		/// <summary>
+		/// Returns null while POS settings are not yet available.
+		/// </summary>
+		IQuarimexApiClient GetApiAsyncClient();
+	}
+}
