@@ -154,17 +154,35 @@ namespace braratroNet.Common.Logging
 				this.log = log;
 			}
 
-			public void Debug(string message) => log.Debug(message);
+			public void Debug(string message)
+			{
+				log.Debug(message);
+			}
 
-			public void DebugFormat(string format, params object[] args) => log.DebugFormat(format, args);
+			public void DebugFormat(string format, params object[] args)
+			{
+				log.DebugFormat(format, args);
+			}
 
-			public void Info(string message) => log.Info(message);
+			public void Info(string message)
+			{
+				log.Info(message);
+			}
 
-			public void Warn(string message) => log.Warn(message);
+			public void Warn(string message)
+			{
+				log.Warn(message);
+			}
 
-			public void Error(string message) => log.Error(message);
+			public void Error(string message)
+			{
+				log.Error(message);
+			}
 
-			public void Error(string message, Exception exception) => log.Error(message, exception);
+			public void Error(string message, Exception exception)
+			{
+				log.Error(message, exception);
+			}
 		}
 	}
 }
