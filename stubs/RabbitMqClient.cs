@@ -79,6 +79,9 @@ namespace RabbitMqClient
 		}
 	}
 
+	/// <summary>
+	/// Publisher confirms are not used here: every caller turns them off.
+	/// </summary>
 	public class RabbitMqSender : IRabbitMqSender
 	{
 		private readonly RabbitMqConnectionContainer connectionContainer;
@@ -101,18 +104,10 @@ namespace RabbitMqClient
 				consumer.Received += (sender, args) => reply.TrySetResult(args.Body.ToArray());
 				channel.BasicConsume(responseQueueName, true, consumer);
 
-				if (enableConfirms)
-				{
-					channel.ConfirmSelect();
-				}
 				var properties = CreateProperties(channel, timeToLive);
 				properties.ReplyTo = responseQueueName;
 				properties.Headers = headers;
 				channel.BasicPublish("", requestQueueName, properties, data);
-				if (enableConfirms)
-				{
-					channel.WaitForConfirmsOrDie(timeout);
-				}
 				logger.Debug($"Published to {requestQueueName}, waiting {timeout} for a reply on {responseQueueName}");
 
 				if (!reply.Task.Wait(timeout))

@@ -43,14 +43,14 @@ namespace braratroNet.Common
 		public static DateTimeOffset NowOffset => DateTimeOffset.Now;
 	}
 
+	/// <summary>
+	/// A setting shared between components; nothing in this library reads it.
+	/// </summary>
 	public class SharedSettings<T>
 	{
 		public SharedSettings(T value)
 		{
-			this.Value = value;
 		}
-
-		public T Value { get; }
 	}
 
 	public static class SerializationExtensions
