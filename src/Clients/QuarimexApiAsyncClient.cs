@@ -94,7 +94,7 @@ namespace midaRex.Pos.Synchronization.Clients
 			// Уменьшаем таймаут для целой очереди: даём двойное время на обработку.
 			TimeSpan maxTimeoutTotal = TimeSpan.FromSeconds(Math.Max(requestTimeout.TotalSeconds / 2, 5));
 			// One deadline, in main-server time, for the whole call. An AMQP retry gets only what
-			// is left of it: after 10 s spent on HTTP out of 20 s, about 10 s remain.
+			// is left of it: after 10 s spent on HTTP out of 20 s, about 10 s remain; none, once passed.
 			DateTimeOffset overallDeadline = GetResponseValidTill(requestTimeout);
 
 			var syncGuestRequest = new SyncGuestRequest(request, posServerState.PosId);
@@ -106,7 +106,7 @@ namespace midaRex.Pos.Synchronization.Clients
 				uploadQueueDurable: RabbitMq.SynchronizeQueueDurable,
 				responseQueueArgs: RabbitMqUtils.ResponseQueueArgs(RabbitMq.DefaultSynchronizeResponseQueueExpires),
 				maxTimeoutRmq: maxTimeoutTotal,
-				calculateRmqTimeout: () => overallDeadline - GetCardServerUtcNow());
+				calculateRmqTimeout: () => TimeSpan.FromTicks(Math.Max((overallDeadline - GetCardServerUtcNow()).Ticks, 0)));
 		}
 		
 		///<inheritdoc />
