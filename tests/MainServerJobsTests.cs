@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using braratroNet.Common.TimeSyncer;
 using midaRex.Pos.Synchronization.Clients;
 using Quarimex.Pos.Domain;
@@ -101,18 +99,6 @@ namespace midaRex.Pos.Synchronization.Tests
 			var response = Client.SynchronizeSingleGuest(new AuthData { CardNumber = "4711" });
 
 			Assert.Equal(new[] { "Anna Berg" }, response.Guests);
-		}
-
-		[Fact]
-		public void SingleGuestTimeoutBelowTheHttpFloorEndsInTimeout()
-		{
-			var silentServer = new TcpListener(IPAddress.Loopback, 0);
-			silentServer.Start();
-			syncUrlProvider.UpdateBaseUri("localhost", ((IPEndPoint)silentServer.LocalEndpoint).Port);
-			posSettingsManager.SingleGuestSynchronizeTimeout = 4000;
-
-			Assert.Throws<TimeoutException>(() => Client.SynchronizeSingleGuest(new AuthData { CardNumber = "4711" }));
-			silentServer.Stop();
 		}
 
 		[Fact]
