@@ -92,7 +92,7 @@ namespace midaRex.Pos.Synchronization.Clients
 			// max(10, 5) = 10 s. With 6000 ms it gets max(3, 5) = 5 s, so 5 s is the floor.
 			TimeSpan requestTimeout = TimeSpan.FromMilliseconds(posSettingsManager.SingleGuestSynchronizeTimeout);
 			// Уменьшаем таймаут для целой очереди: даём двойное время на обработку.
-			TimeSpan maxTimeoutTotal = TimeSpan.FromSeconds(Math.Max(requestTimeout.TotalSeconds / 2, 5));
+			TimeSpan httpTimeout = TimeSpan.FromSeconds(Math.Max(requestTimeout.TotalSeconds / 2, 5));
 			// One deadline, in main-server time, for the whole call. An AMQP retry gets only what
 			// is left of it: after 10 s spent on HTTP out of 20 s, about 10 s remain; none, once passed.
 			DateTimeOffset overallDeadline = GetResponseValidTill(requestTimeout);
@@ -105,7 +105,7 @@ namespace midaRex.Pos.Synchronization.Clients
 				timeToLive: posSettingsManager.SingleGuestSynchronizeTtl,
 				uploadQueueDurable: RabbitMq.SynchronizeQueueDurable,
 				responseQueueArgs: RabbitMqUtils.ResponseQueueArgs(RabbitMq.DefaultSynchronizeResponseQueueExpires),
-				maxTimeoutRmq: maxTimeoutTotal,
+				httpTimeout: httpTimeout,
 				calculateRmqTimeout: () => TimeSpan.FromTicks(Math.Max((overallDeadline - GetCardServerUtcNow()).Ticks, 0)));
 		}
 		
@@ -125,7 +125,7 @@ namespace midaRex.Pos.Synchronization.Clients
 				timeToLive: posSettingsManager.SynchronizeTtl,
 				uploadQueueDurable: RabbitMq.SynchronizeQueueDurable,
 				responseQueueArgs: RabbitMqUtils.ResponseQueueArgs(RabbitMq.DefaultSynchronizeResponseQueueExpires),
-				maxTimeoutRmq: rabbitMqTimeout,
+				httpTimeout: rabbitMqTimeout,
 				calculateRmqTimeout: () => rabbitMqTimeout);
 		}
 
@@ -147,7 +147,7 @@ namespace midaRex.Pos.Synchronization.Clients
 				timeToLive: RabbitMq.DefaultGetCommandsTtl,
 				uploadQueueDurable: RabbitMq.GetCommandsQueueDurable,
 				responseQueueArgs: RabbitMqUtils.ResponseQueueArgs(RabbitMq.DefaultGetCommandsResponseQueueExpires),
-				maxTimeoutRmq: rabbitMqTimeout,
+				httpTimeout: rabbitMqTimeout,
 				calculateRmqTimeout: () => rabbitMqTimeout
 			);
 		}
@@ -239,7 +239,7 @@ namespace midaRex.Pos.Synchronization.Clients
 			long? timeToLive,
 			bool uploadQueueDurable,
 			IDictionary<string, object> responseQueueArgs,
-			TimeSpan maxTimeoutRmq,
+			TimeSpan httpTimeout,
 			Func<TimeSpan> calculateRmqTimeout
 		) where TRequest : ICorrelationId
 		{
@@ -276,7 +276,6 @@ namespace midaRex.Pos.Synchronization.Clients
 				// Пробуем сначала http, если не получилось - даём вторую попытку по amqp, возвращаем результат запроса
 				try
 				{
-					var httpTimeout = maxTimeoutRmq;
 					var httpRequest = CreateAsyncRequest(command, httpTimeout);
 					// This blocks on .Result, so failures arrive wrapped in AggregateException;
 					// the catch below depends on that.
@@ -297,10 +296,10 @@ namespace midaRex.Pos.Synchronization.Clients
 						aggregateException.InnerException is HttpRequestException ||
 						aggregateException.InnerException is TaskCanceledException)
 					{
-						var socketExeption = aggregateException.InnerExceptions.FirstOrDefault(innerEx => innerEx is SocketException) as SocketException;
-						if (socketExeption != null)
+						var socketException = aggregateException.InnerExceptions.FirstOrDefault(innerEx => innerEx is SocketException) as SocketException;
+						if (socketException != null)
 						{
-							Log.Warn($"Aggregated exception contains SocketException - ErrorCode: {socketExeption.ErrorCode}");
+							Log.Warn($"Aggregated exception contains SocketException - ErrorCode: {socketException.ErrorCode}");
 						}
 
 						try
@@ -506,8 +505,8 @@ namespace midaRex.Pos.Synchronization.Clients
 			try
 			{
 				var uri = syncUrlProvider.GetUri(controllerMethodName);
-				var get = HttpClientHolder.HttpClient.PostAsync(uri, httpContent).Result;
-				get.EnsureSuccessStatusCode();
+				var response = HttpClientHolder.HttpClient.PostAsync(uri, httpContent).Result;
+				response.EnsureSuccessStatusCode();
 			}
 			catch (TimeoutException)
 			{
