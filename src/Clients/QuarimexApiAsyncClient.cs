@@ -383,8 +383,8 @@ namespace midaRex.Pos.Synchronization.Clients
 		{
 			if (response is null)
 			{
-				var ex = new ProcessRequestOnMainException($"result is null");
-				Log.Error($"Async request failed with the following message: result is null.", ex);
+				var ex = new ProcessRequestOnMainException("result is null");
+				Log.Error("Async request failed with the following message: result is null.", ex);
 				throw ex;
 			}
 
@@ -510,7 +510,7 @@ namespace midaRex.Pos.Synchronization.Clients
 			}
 			catch (TimeoutException)
 			{
-				Log.Error($"Async http request failed: TimeoutException.");
+				Log.Error("Async http request failed: TimeoutException.");
 				throw;
 			}
 			catch (Exception ex)

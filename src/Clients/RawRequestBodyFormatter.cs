@@ -47,7 +47,7 @@ namespace midaRex.Pos.Synchronization.Clients
 			// for every accepted value.
 			if (!type.IsSerializable)
 				throw new SerializationException($"Type {type} is not marked as serializable");
-			var data = ((byte[]) value);
+			var data = (byte[]) value;
 			stream.Write(data, 0, data.Length);
 			return Task.FromResult(true);
 		}

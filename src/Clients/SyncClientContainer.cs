@@ -91,8 +91,7 @@ namespace midaRex.Pos.Synchronization.Clients
 					return;
 				}
 
-				var apiClient = asyncClient;
-				apiClient?.OnPosSettingsChanged(posSettings);
+				asyncClient.OnPosSettingsChanged(posSettings);
 			}
 		}
 	}
